@@ -1,0 +1,606 @@
+using SDK;
+using System.Collections;
+using System.Collections.Generic;
+using AssetBundles;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine;
+using XLua;
+
+/// <summary>
+/// Every method here first reads a static DelegateBridge; when xLua has installed a Lua patch for
+/// it, the call goes to Lua and the C# body below is skipped.
+/// </summary>
+[XLua.HotfixAttribute(XLua.HotfixFlag.Stateless)]
+[XLua.LuaCallCSharpAttribute(XLua.GenFlag.No)]
+public class GameLaunch : MonoBehaviour
+{
+	private static DelegateBridge _c__Hotfix0_ctor;
+	public GameLaunch()
+	{
+		DelegateBridge ctorBridge = _c__Hotfix0_ctor;
+		if (null != ctorBridge)
+		{
+			ctorBridge.__Gen_Delegate_Imp18(this);
+		}
+	}
+
+	/// <summary>
+	/// Stored unformatted; the {0} slot is left for the code that reads
+	/// Setting.SERVER_RESOURCE_ADDR.
+	/// </summary>
+	private const string RES_SERVER_ADDRESS = "https://cdn.example/Android{0}/Japan/";
+	private const string WEB_SERVER_ADDRESS = "http://login.example";
+	private const bool DEBUG_MODE = false;
+	private const string LAUNCH_PREFAB_PATH = "UI/Prefabs/Common/UILaunch.prefab";
+	private const string NOTICE_TIP_PREFAB_PATH = "UI/Prefabs/Common/UINoticeTip.prefab";
+	private const string AUDIO_MANAGER_PREFAB_PATH = "UI/Prefabs/Common/AudioManager.prefab";
+
+	public Texture2D SplashTexture;
+	public Transform BgTran;
+	private static DelegateBridge __Hotfix0_Start;
+	[System.Diagnostics.DebuggerHidden]
+	private IEnumerator Start()
+	{
+		// Read once into a local so the patch check and the call use the same bridge.
+		DelegateBridge _c__Hotfix0_Start = __Hotfix0_Start;
+		if (_c__Hotfix0_Start != null)
+		{
+			return _c__Hotfix0_Start.__Gen_Delegate_Imp39(this);
+		}
+
+		// The body lives in a separate iterator so a Lua patch can return its own IEnumerator in
+		// place of the whole coroutine.
+		return H_Start_hotfix();
+	}
+
+	private IEnumerator H_Start_hotfix()
+	{
+		Debug.Log(gameObject.name + " | " + gameObject.GetInstanceID());
+		// Caps rendering at 30 frames per second for the whole session.
+		Application.targetFrameRate = 30;
+		Setting.SERVER_RESOURCE_ADDR = RES_SERVER_ADDRESS;
+		Setting.WEB_SERVER_URL = WEB_SERVER_ADDRESS;
+		// Keeps the screen awake; nothing in this class restores the timeout.
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
+		MonoSingleton<LoggerHelper>.Instance.Startup();
+
+		yield return InitAppVersion();
+
+		yield return InitPackageName();
+
+		// Initialize runs only after InitPackageName has set ManifestBundleName, and after
+		// InitAppVersion may have wiped the persistent folder, so these three steps must keep this
+		// order.
+		yield return MonoSingleton<AssetBundleManager>.Instance.Initialize();
+
+		MonoSingleton<XLuaManager>.Instance.Startup();
+		string luaAssetbundleName = MonoSingleton<XLuaManager>.Instance.AssetbundleName;
+		// Marked resident before loading, so disposing the loader below is not meant to release
+		// the bundle that XLuaManager reads scripts from.
+		MonoSingleton<AssetBundleManager>.Instance.SetAssetBundleResident(luaAssetbundleName, true);
+		BaseAssetBundleAsyncLoader luaLoader = MonoSingleton<AssetBundleManager>.Instance.LoadAssetBundleAsync(luaAssetbundleName);
+		yield return luaLoader;
+		luaLoader.Dispose();
+
+		// Lua patches are only applied from here on, so Start, InitAppVersion and InitPackageName
+		// have already run unpatched; only methods called after this line can be replaced at
+		// launch.
+		MonoSingleton<XLuaManager>.Instance.OnInit();
+		MonoSingleton<XLuaManager>.Instance.StartHotfix(false);
+
+		InitCameraSize();
+		InitLaunchPrefab();
+		yield return null;
+
+		yield return InitNoticeTipPrefab();
+
+		yield return InitAudioPrefab();
+
+		// updater is set only by the C# body of InitLaunchPrefab. If a Lua patch replaces that
+		// method without assigning it, the update check is skipped.
+		if (updater != null)
+		{
+			updater.StartCheckUpdate();
+		}
+		// Purchasing is started last, after the update check has begun.
+		InitialSDKCarrier();
+	}
+
+	private GameObject launchPrefab;
+	private GameObject noticeTipPrefab;
+	private GameObject audioManagerPrefab;
+	private AssetbundleUpdater updater;
+	private static DelegateBridge __Hotfix0_InitAppVersion;
+	[System.Diagnostics.DebuggerHidden]
+	private IEnumerator InitAppVersion()
+	{
+		DelegateBridge _c__Hotfix0_InitAppVersion = __Hotfix0_InitAppVersion;
+		if (_c__Hotfix0_InitAppVersion != null)
+		{
+			return _c__Hotfix0_InitAppVersion.__Gen_Delegate_Imp39(this);
+		}
+
+		return H_InitAppVersion_hotfix();
+	}
+
+	private IEnumerator H_InitAppVersion_hotfix()
+	{
+		ResourceWebRequester request = MonoSingleton<AssetBundleManager>.Instance.RequestAssetFileAsync("app_version.bytes", true);
+		yield return request;
+
+		// The version shipped inside the app, which ChannelManager keeps even when the cache is
+		// cleared.
+		string streamingAppVersion = request.text;
+		Singleton<GameChannel.ChannelManager>.instance.appVersion = streamingAppVersion;
+		request.Dispose();
+
+		string appVersionPath = AssetBundleUtility.GetPersistentDataPath("app_version.bytes");
+		string persistentAppVersion = GameUtility.SafeReadAllText(appVersionPath);
+		// A missing or empty cached version, as on first install, keeps the folder. The whole
+		// persistent data folder, which is what a null argument asks for, is deleted only when the
+		// shipped version is newer than the cached one.
+		if (!string.IsNullOrEmpty(persistentAppVersion) && BuildUtils.CheckIsNewVersion(persistentAppVersion, streamingAppVersion))
+		{
+			string persistentPath = AssetBundleUtility.GetPersistentDataPath(null);
+			GameUtility.SafeDeleteDir(persistentPath);
+		}
+		// Always written, so the next launch compares against this install's version.
+		GameUtility.SafeWriteAllText(appVersionPath, streamingAppVersion);
+	}
+
+	private static DelegateBridge __Hotfix0_InitPackageName;
+	[System.Diagnostics.DebuggerHidden]
+	private IEnumerator InitPackageName()
+	{
+		DelegateBridge _c__Hotfix0_InitPackageName = __Hotfix0_InitPackageName;
+		if (_c__Hotfix0_InitPackageName != null)
+		{
+			return _c__Hotfix0_InitPackageName.__Gen_Delegate_Imp39(this);
+		}
+
+		return H_InitPackageName_hotfix();
+	}
+
+	private IEnumerator H_InitPackageName_hotfix()
+	{
+		ResourceWebRequester request = MonoSingleton<AssetBundleManager>.Instance.RequestAssetFileAsync("package_name.bytes", true);
+		yield return request;
+
+		string packageName = request.text;
+		request.Dispose();
+		// Must be set before AssetBundleManager.Initialize, which Start calls next.
+		AssetBundleManager.ManifestBundleName = packageName;
+		Singleton<GameChannel.ChannelManager>.instance.Init(packageName);
+	}
+
+	private static DelegateBridge __Hotfix0_InitCameraSize;
+	private void InitCameraSize()
+	{
+		DelegateBridge _c__Hotfix0_InitCameraSize = __Hotfix0_InitCameraSize;
+		if (_c__Hotfix0_InitCameraSize != null)
+		{
+			_c__Hotfix0_InitCameraSize.__Gen_Delegate_Imp18(this);
+			return;
+		}
+		GameObject parent = GameObject.Find("UIRoot/LaunchLayer");
+		CanvasScalerExtend canvasScaler = parent.GetComponent<CanvasScalerExtend>();
+		// Keeps one axis at the 2048x1152 reference and stretches the other to the screen's
+		// aspect. For a 1440x1080 screen (1.333 < 1.778) the size is 2048x1536. For 2340x1080
+		// (2.167) it is 2496x1152.
+		var RESOLUTION = new Vector2(2048,1152);
+		float curRatio = (float)Screen.width/Screen.height;
+		
+		// The result always has the screen's aspect ratio and is never smaller than the reference
+		// on either axis.
+		if(curRatio < RESOLUTION.x/RESOLUTION.y)
+			CameraSize.Set(RESOLUTION.x, RESOLUTION.x/curRatio);
+		else
+			CameraSize.Set(RESOLUTION.y*curRatio, RESOLUTION.y);
+
+		canvasScaler.referenceResolution = CameraSize;
+	}
+
+	private static DelegateBridge __Hotfix0_InstantiateGameObject;
+	private GameObject InstantiateGameObject(GameObject prefab)
+	{
+		DelegateBridge _c__Hotfix0_InstantiateGameObject = __Hotfix0_InstantiateGameObject;
+		if (_c__Hotfix0_InstantiateGameObject != null)
+		{
+			return _c__Hotfix0_InstantiateGameObject.__Gen_Delegate_Imp82(this, prefab);
+		}
+
+		GameObject go = Instantiate<GameObject>(prefab);
+		GameObject parent = GameObject.Find("UIRoot/LaunchLayer");
+		// After reparenting, offsets, scale and position are reset, so the rect matches its
+		// anchors inside LaunchLayer at unit scale.
+		go.transform.SetParent(parent.transform);
+		RectTransform rectTransform = go.GetComponent<RectTransform>();
+		rectTransform.offsetMax = Vector2.zero;
+		rectTransform.offsetMin = Vector2.zero;
+		rectTransform.localScale = Vector3.one;
+		rectTransform.localPosition = Vector3.zero;
+		return go;
+	}
+
+	private static DelegateBridge __Hotfix0_InitNoticeTipPrefab;
+	[System.Diagnostics.DebuggerHidden]
+	private IEnumerator InitNoticeTipPrefab()
+	{
+		DelegateBridge _c__Hotfix0_InitNoticeTipPrefab = __Hotfix0_InitNoticeTipPrefab;
+		if (_c__Hotfix0_InitNoticeTipPrefab != null)
+		{
+			return _c__Hotfix0_InitNoticeTipPrefab.__Gen_Delegate_Imp39(this);
+		}
+
+		return H_InitNoticeTipPrefab_hotfix();
+	}
+
+	private IEnumerator H_InitNoticeTipPrefab_hotfix()
+	{
+		BaseAssetAsyncLoader loader = MonoSingleton<AssetBundleManager>.Instance.LoadAssetAsync(NOTICE_TIP_PREFAB_PATH, typeof(GameObject));
+		yield return loader;
+
+		if (loader == null)
+		{
+			Logger.LogError("notice load error:" + NOTICE_TIP_PREFAB_PATH);
+			yield break;
+		}
+
+		// The cast yields null for an asset that is not a GameObject, which the check below
+		// reports.
+		noticeTipPrefab = loader.asset as GameObject;
+		loader.Dispose();
+		if (noticeTipPrefab == null)
+		{
+			Logger.LogError("LoadAssetAsync noticeTipPrefab err : " + NOTICE_TIP_PREFAB_PATH);
+			yield break;
+		}
+
+		GameObject go = InstantiateGameObject(noticeTipPrefab);
+		MonoSingleton<UINoticeTip>.Instance.UIGameObject = go;
+	}
+
+	private static DelegateBridge __Hotfix0_InitLaunchPrefab;
+	private void InitLaunchPrefab()
+	{
+		DelegateBridge _c__Hotfix0_InitLaunchPrefab = __Hotfix0_InitLaunchPrefab;
+		if (_c__Hotfix0_InitLaunchPrefab != null)
+		{
+			_c__Hotfix0_InitLaunchPrefab.__Gen_Delegate_Imp18(this);
+			return;
+		}
+        GameObject parent = GameObject.Find("UIRoot/LaunchLayer/UILaunch");
+        parent.SetActive(true);
+		// Kept in updater so Start can begin the update check once the notice and audio objects
+		// exist.
+		updater = parent.AddComponent<AssetbundleUpdater>();
+	}
+
+	private static DelegateBridge __Hotfix0_InitAudioPrefab;
+	[System.Diagnostics.DebuggerHidden]
+	private IEnumerator InitAudioPrefab()
+	{
+		DelegateBridge _c__Hotfix0_InitAudioPrefab = __Hotfix0_InitAudioPrefab;
+		if (_c__Hotfix0_InitAudioPrefab != null)
+		{
+			return _c__Hotfix0_InitAudioPrefab.__Gen_Delegate_Imp39(this);
+		}
+
+		return H_InitAudioPrefab_hotfix();
+	}
+
+	private IEnumerator H_InitAudioPrefab_hotfix()
+	{
+		BaseAssetAsyncLoader loader = MonoSingleton<AssetBundleManager>.Instance.LoadAssetAsync(AUDIO_MANAGER_PREFAB_PATH, typeof(GameObject));
+		yield return loader;
+
+		if (loader == null)
+		{
+			Logger.LogError("audio load error:" + AUDIO_MANAGER_PREFAB_PATH);
+			yield break;
+		}
+
+		audioManagerPrefab = loader.asset as GameObject;
+		loader.Dispose();
+		if (audioManagerPrefab == null)
+		{
+			Logger.LogError("LoadAssetAsync audioManagerPrefab err : " + AUDIO_MANAGER_PREFAB_PATH);
+			yield break;
+		}
+
+		GameObject go = InstantiateGameObject(audioManagerPrefab);
+		// Named and moved under Boot after being placed in LaunchLayer, so it no longer sits in
+		// the launch UI.
+		go.name = "AudioManager";
+		GameObject boot = GameObject.Find("Boot");
+		go.transform.SetParent(boot.transform);
+		go.AddComponent<AudioManager>();
+	}
+
+	private static DelegateBridge __Hotfix0_InitialCameraFit;
+	private void InitialCameraFit()
+	{
+		DelegateBridge _c__Hotfix0_InitialCameraFit = __Hotfix0_InitialCameraFit;
+		if (_c__Hotfix0_InitialCameraFit != null)
+		{
+			_c__Hotfix0_InitialCameraFit.__Gen_Delegate_Imp18(this);
+			return;
+		}
+		GameObject boot = GameObject.Find("Boot");
+		GameObject cameraAdapterGameObject = new GameObject("CameraAdapter");
+		cameraAdapterGameObject.transform.parent = boot.transform;
+		cameraAdapterGameObject.AddComponent<SceneCameraAdapter>();
+	}
+
+	private static DelegateBridge __Hotfix0_InitialResolutionAdapter;
+	private void InitialResolutionAdapter()
+	{
+		DelegateBridge _c__Hotfix0_InitialResolutionAdapter = __Hotfix0_InitialResolutionAdapter;
+		if (_c__Hotfix0_InitialResolutionAdapter != null)
+		{
+			_c__Hotfix0_InitialResolutionAdapter.__Gen_Delegate_Imp18(this);
+			return;
+		}
+        GameObject boot = GameObject.Find("Boot");
+        GameObject cameraAdapterGameObject = new GameObject("CameraAdapter");
+        cameraAdapterGameObject.transform.parent = boot.transform;
+        cameraAdapterGameObject.AddComponent<ResolutionAdapter>();
+	}
+
+	private static DelegateBridge __Hotfix0_InitialSDKCarrier;
+	private void InitialSDKCarrier()
+	{
+		DelegateBridge _c__Hotfix0_InitialSDKCarrier = __Hotfix0_InitialSDKCarrier;
+		if (_c__Hotfix0_InitialSDKCarrier != null)
+		{
+			_c__Hotfix0_InitialSDKCarrier.__Gen_Delegate_Imp18(this);
+			return;
+		}
+		GameObject boot = GameObject.Find("Boot");
+		GameObject SDKCarrierGameObject = new GameObject("SDKCarrier");
+		SDKCarrierGameObject.transform.parent = boot.transform;
+		SDKCarrierGameObject.AddComponent<PurchaseManager>(); 
+	}
+
+	/// <summary>
+	/// Empty until SetCacheWebVersionValue is called.
+	/// </summary>
+	private static string CacheWebValue = string.Empty;
+	private static DelegateBridge __Hotfix0_GetCacheWebVersionValue;
+	public static string GetCacheWebVersionValue()
+	{
+		DelegateBridge _c__Hotfix0_GetCacheWebVersionValue = __Hotfix0_GetCacheWebVersionValue;
+		if (_c__Hotfix0_GetCacheWebVersionValue != null)
+		{
+			return _c__Hotfix0_GetCacheWebVersionValue.__Gen_Delegate_Imp38();
+		}
+
+		return CacheWebValue;
+	}
+
+	private static DelegateBridge __Hotfix0_SetCacheWebVersionValue;
+	public static void SetCacheWebVersionValue(string p_value)
+	{
+		DelegateBridge _c__Hotfix0_SetCacheWebVersionValue = __Hotfix0_SetCacheWebVersionValue;
+		if (_c__Hotfix0_SetCacheWebVersionValue != null)
+		{
+			_c__Hotfix0_SetCacheWebVersionValue.__Gen_Delegate_Imp18(p_value);
+			return;
+		}
+
+		CacheWebValue = p_value;
+	}
+
+	/// <summary>
+	/// Zero until SetBundleID is called.
+	/// </summary>
+	private static int BundleID = 0;
+	private static DelegateBridge __Hotfix0_GetAppID;
+	public static int GetAppID()
+	{
+		DelegateBridge _c__Hotfix0_GetAppID = __Hotfix0_GetAppID;
+		if (_c__Hotfix0_GetAppID != null)
+		{
+			return _c__Hotfix0_GetAppID.__Gen_Delegate_Imp73();
+		}
+
+		return AppID;
+	}
+
+	private static DelegateBridge __Hotfix0_SetAppID;
+	public static void SetAppID(int p_value)
+	{
+		DelegateBridge _c__Hotfix0_SetAppID = __Hotfix0_SetAppID;
+		if (_c__Hotfix0_SetAppID != null)
+		{
+			_c__Hotfix0_SetAppID.__Gen_Delegate_Imp1(p_value);
+			return;
+		}
+
+		AppID = p_value;
+	}
+
+	/// <summary>
+	/// Zero until SetAppID is called.
+	/// </summary>
+	private static int AppID = 0;
+	private static DelegateBridge __Hotfix0_GetBundleID;
+	public static int GetBundleID()
+	{
+		DelegateBridge _c__Hotfix0_GetBundleID = __Hotfix0_GetBundleID;
+		if (_c__Hotfix0_GetBundleID != null)
+		{
+			return _c__Hotfix0_GetBundleID.__Gen_Delegate_Imp73();
+		}
+
+		return BundleID;
+	}
+
+	private static DelegateBridge __Hotfix0_SetBundleID;
+	public static void SetBundleID(int p_value)
+	{
+		DelegateBridge _c__Hotfix0_SetBundleID = __Hotfix0_SetBundleID;
+		if (_c__Hotfix0_SetBundleID != null)
+		{
+			_c__Hotfix0_SetBundleID.__Gen_Delegate_Imp1(p_value);
+			return;
+		}
+
+		BundleID = p_value;
+	}
+
+	private static DelegateBridge __Hotfix0_GetResURL;
+	public static string GetResURL()
+	{
+		DelegateBridge _c__Hotfix0_GetResURL = __Hotfix0_GetResURL;
+		if (_c__Hotfix0_GetResURL != null)
+		{
+			return _c__Hotfix0_GetResURL.__Gen_Delegate_Imp38();
+		}
+
+		// Returns the address as assigned in Start, with its {0} placeholder still unformatted.
+		return Setting.SERVER_RESOURCE_ADDR;
+	}
+
+	private static DelegateBridge __Hotfix0_GetWebURL;
+	public static string GetWebURL()
+	{
+		DelegateBridge _c__Hotfix0_GetWebURL = __Hotfix0_GetWebURL;
+		if (_c__Hotfix0_GetWebURL != null)
+		{
+			return _c__Hotfix0_GetWebURL.__Gen_Delegate_Imp38();
+		}
+
+		return Setting.WEB_SERVER_URL;
+	}
+
+	private static DelegateBridge __Hotfix0_IsTest;
+	public static bool IsTest()
+	{
+		DelegateBridge _c__Hotfix0_IsTest = __Hotfix0_IsTest;
+		if (_c__Hotfix0_IsTest != null)
+		{
+			return _c__Hotfix0_IsTest.__Gen_Delegate_Imp83();
+		}
+
+		return Setting.IS_TEST;
+	}
+
+	private static DelegateBridge __Hotfix0_IsExamine;
+	public static bool IsExamine()
+	{
+		DelegateBridge _c__Hotfix0_IsExamine = __Hotfix0_IsExamine;
+		if (_c__Hotfix0_IsExamine != null)
+		{
+			return _c__Hotfix0_IsExamine.__Gen_Delegate_Imp83();
+		}
+
+		return Setting.IS_EXAMINE;
+	}
+
+	private static DelegateBridge __Hotfix0_IsDebugMode;
+	public static bool IsDebugMode()
+	{
+		DelegateBridge _c__Hotfix0_IsDebugMode = __Hotfix0_IsDebugMode;
+		if (_c__Hotfix0_IsDebugMode != null)
+		{
+			return _c__Hotfix0_IsDebugMode.__Gen_Delegate_Imp83();
+		}
+
+		return DEBUG_MODE;
+	}
+
+	/// <summary>
+	/// Stays zero until InitCameraSize has run.
+	/// </summary>
+	private static Vector2 CameraSize;
+	private static DelegateBridge __Hotfix0_GetCameraSize;
+	public static Vector2 GetCameraSize()
+	{
+		DelegateBridge _c__Hotfix0_GetCameraSize = __Hotfix0_GetCameraSize;
+		if (_c__Hotfix0_GetCameraSize != null)
+		{
+			return _c__Hotfix0_GetCameraSize.__Gen_Delegate_Imp84();
+		}
+
+		return CameraSize;
+	}
+
+	private static DelegateBridge __Hotfix0_ShowReporter;
+	public static void ShowReporter()
+	{
+		DelegateBridge _c__Hotfix0_ShowReporter = __Hotfix0_ShowReporter;
+		if (_c__Hotfix0_ShowReporter != null)
+		{
+			_c__Hotfix0_ShowReporter.__Gen_Delegate_Imp0();
+			return;
+		}
+		// GameObject.Find returns only active objects, so with no active Reporter these reporter
+		// calls do nothing.
+		var reporterObj = GameObject.Find("Reporter");
+		if(reporterObj != null)
+		{
+			Reporter reporter = reporterObj.GetComponent<Reporter>();
+			reporter.doShow();
+		}
+	}
+
+	private static DelegateBridge __Hotfix0_SetFpsShow;
+	public static void SetFpsShow(bool p_bool)
+	{
+		DelegateBridge _c__Hotfix0_SetFpsShow = __Hotfix0_SetFpsShow;
+		if (_c__Hotfix0_SetFpsShow != null)
+		{
+			_c__Hotfix0_SetFpsShow.__Gen_Delegate_Imp4(p_bool);
+			return;
+		}
+        var reporterObj = GameObject.Find("Reporter");
+        if (reporterObj != null)
+        {
+            Reporter reporter = reporterObj.GetComponent<Reporter>();
+            reporter.SetFpsShow(p_bool);
+        }
+    }
+
+	private static DelegateBridge __Hotfix0_EnableReporter;
+	public static void EnableReporter(bool _isEnable)
+	{
+		DelegateBridge _c__Hotfix0_EnableReporter = __Hotfix0_EnableReporter;
+		if (_c__Hotfix0_EnableReporter != null)
+		{
+			_c__Hotfix0_EnableReporter.__Gen_Delegate_Imp4(_isEnable);
+			return;
+		}
+        var reporterObj = GameObject.Find("Reporter");
+        if (reporterObj != null)
+        {
+            Reporter reporter = reporterObj.GetComponent<Reporter>();
+            reporter.SetReportEnable(_isEnable);
+        }
+    }
+
+	private static DelegateBridge __Hotfix0_OnDestroy;
+	private void OnDestroy()
+	{
+		DelegateBridge _c__Hotfix0_OnDestroy = __Hotfix0_OnDestroy;
+		if (_c__Hotfix0_OnDestroy != null)
+		{
+			_c__Hotfix0_OnDestroy.__Gen_Delegate_Imp18(this);
+			return;
+		}
+        // Releases the splash texture and background object along with the launcher, and clears
+        // the fields so a second call does nothing.
+        if (SplashTexture != null)
+        {
+            Resources.UnloadAsset(SplashTexture);
+            SplashTexture = null;
+        }
+
+        if (BgTran != null)
+        {
+            Destroy(BgTran.gameObject);
+            BgTran = null;
+        }
+    }
+}
