@@ -246,8 +246,8 @@ public class PlatformJapan : BasePlatform
 
             Dictionary<string, string> dict = new Dictionary<string, string>();
             dict.Add("af_currency", p_currency);
-            // float.ToString uses the current culture's number format.
-            dict.Add("af_revenue", p_price.ToString());
+            // Written with the invariant culture: a dot decimal whatever the machine's culture.
+            dict.Add("af_revenue", p_price.ToString(System.Globalization.CultureInfo.InvariantCulture));
             dict.Add("af_content_id", p_productId_or_developer_payload);
             dict.Add("af_content_type", p_receipt_or_item_sku);
             AppsFlyer.trackRichEvent("af_level_achieved", dict);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using XLua;
@@ -88,12 +89,12 @@ public class TouchManager : MonoBehaviour
                 }
 
                 isMoved = true;
-                // Float values are concatenated using the current culture; a culture with a comma
-                // decimal separator would put extra arguments into the Lua call.
-                string doString = @"EntityManager:GetInstance():TouchMoveCallBack(" + oldPosition.x + ", " + curPosition.x + ")";
+                // Numbers are written with the invariant culture, so a comma decimal separator never
+                // adds arguments to the Lua call.
+                string doString = @"EntityManager:GetInstance():TouchMoveCallBack(" + oldPosition.x.ToString(CultureInfo.InvariantCulture) + ", " + curPosition.x.ToString(CultureInfo.InvariantCulture) + ")";
                 MonoSingleton<XLuaManager>.Instance.SafeDoString(doString);
 
-                doString = @"CameraManager:GetInstance():TouchMoveCallBack(" + dx + ", " + dy + ")";
+                doString = @"CameraManager:GetInstance():TouchMoveCallBack(" + dx.ToString(CultureInfo.InvariantCulture) + ", " + dy.ToString(CultureInfo.InvariantCulture) + ")";
                 MonoSingleton<XLuaManager>.Instance.SafeDoString(doString);
 
                 // Deltas are incremental: each callback gets the change since the last reported
@@ -182,10 +183,10 @@ public class TouchManager : MonoBehaviour
             }
 
             isMoved = true;
-            string doString = @"EntityManager:GetInstance():TouchMoveCallBack(" + oldPosition.x + ", " + curPosition.x + ")";
+            string doString = @"EntityManager:GetInstance():TouchMoveCallBack(" + oldPosition.x.ToString(CultureInfo.InvariantCulture) + ", " + curPosition.x.ToString(CultureInfo.InvariantCulture) + ")";
             MonoSingleton<XLuaManager>.Instance.SafeDoString(doString);
 
-            doString = @"CameraManager:GetInstance():TouchMoveCallBack(" + dx + ", " + dy + ")";
+            doString = @"CameraManager:GetInstance():TouchMoveCallBack(" + dx.ToString(CultureInfo.InvariantCulture) + ", " + dy.ToString(CultureInfo.InvariantCulture) + ")";
             MonoSingleton<XLuaManager>.Instance.SafeDoString(doString);
 
             oldPosition = curPosition;
