@@ -13,13 +13,6 @@ namespace AssetBundles
         {
             return assetPath == null ? Application.persistentDataPath : Path.Combine(Application.persistentDataPath, assetPath);
         }
-
-        /// <summary>The persistent copy of a streaming-assets file when there is one, else the shipped file.</summary>
-        public static string GetAssetFilePath(string file, bool streamingAssetsOnly)
-        {
-            string persistent = GetPersistentDataPath(file);
-            return !streamingAssetsOnly && File.Exists(persistent) ? persistent : Path.Combine(Application.streamingAssetsPath, file);
-        }
     }
 
     /// <summary>
@@ -34,9 +27,16 @@ namespace AssetBundles
         private readonly Dictionary<string, AssetBundle> assetbundlesCaching = new Dictionary<string, AssetBundle>();
         private readonly HashSet<string> assetbundleResident = new HashSet<string>();
 
+        /// <summary>The persistent copy of a streaming-assets file when there is one, else the shipped file.</summary>
+        private static string GetAssetFilePath(string file, bool streamingAssetsOnly)
+        {
+            string persistent = AssetBundleUtility.GetPersistentDataPath(file);
+            return !streamingAssetsOnly && File.Exists(persistent) ? persistent : Path.Combine(Application.streamingAssetsPath, file);
+        }
+
         public IEnumerator Initialize()
         {
-            AssetBundle manifestBundle = AssetBundle.LoadFromFile(AssetBundleUtility.GetAssetFilePath(ManifestBundleName, false));
+            AssetBundle manifestBundle = AssetBundle.LoadFromFile(GetAssetFilePath(ManifestBundleName, false));
             if (manifestBundle == null)
             {
                 Logger.LogError("AssetBundleManager: no manifest bundle " + ManifestBundleName);
@@ -46,7 +46,7 @@ namespace AssetBundles
             manifestBundle.Unload(false);
             foreach (string name in manifest.GetAllAssetBundles())
             {
-                AssetBundle bundle = AssetBundle.LoadFromFile(AssetBundleUtility.GetAssetFilePath(name, false));
+                AssetBundle bundle = AssetBundle.LoadFromFile(GetAssetFilePath(name, false));
                 foreach (string assetPath in bundle == null ? new string[0] : bundle.GetAllAssetNames())
                 {
                     assetsPathMapping[assetPath] = name;
@@ -57,7 +57,7 @@ namespace AssetBundles
 
         public ResourceWebRequester RequestAssetFileAsync(string file, bool streamingAssetsOnly = true)
         {
-            return new ResourceWebRequester(new WWW(new Uri(AssetBundleUtility.GetAssetFilePath(file, streamingAssetsOnly)).AbsoluteUri));
+            return new ResourceWebRequester(new WWW(new Uri(GetAssetFilePath(file, streamingAssetsOnly)).AbsoluteUri));
         }
 
         public void SetAssetBundleResident(string assetbundleName, bool resident)
@@ -106,7 +106,7 @@ namespace AssetBundles
             AssetBundle bundle = GetAssetBundleCache(assetbundleName);
             if (bundle == null)
             {
-                bundle = AssetBundle.LoadFromFile(AssetBundleUtility.GetAssetFilePath(assetbundleName, false));
+                bundle = AssetBundle.LoadFromFile(GetAssetFilePath(assetbundleName, false));
                 if (bundle == null)
                 {
                     Logger.LogError("AssetBundleManager: can not load bundle " + assetbundleName);

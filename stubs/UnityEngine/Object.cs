@@ -15,7 +15,6 @@ namespace UnityEngine
         internal bool destroyed;
         public virtual string name { get; set; }
         public int GetInstanceID() { return id; }
-        public override string ToString() { return name; }
 
         static bool IsNull(Object o) { return (object)o == null || o.destroyed; }
         public static bool operator ==(Object a, Object b) { return IsNull(a) ? IsNull(b) : ReferenceEquals(a, b); }
