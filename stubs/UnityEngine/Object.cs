@@ -166,23 +166,21 @@ namespace UnityEngine
     {
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        internal static object Send(Component c, string message)
+        internal static void Send(Component c, string message)
         {
             MethodInfo m = null;
             for (Type t = c.GetType(); m == null && t != null; t = t.BaseType)
                 m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-            if (m == null) return null;
+            if (m == null) return;
             try
             {
                 object result = m.Invoke(c, null);
                 IEnumerator routine = result as IEnumerator;
                 if (routine != null) Host.StartCoroutine((MonoBehaviour)c, routine);
-                return result;
             }
             catch (TargetInvocationException e)
             {
                 Debug.LogError(e.InnerException);
-                return null;
             }
         }
 
