@@ -83,4 +83,12 @@ public class CharacterRender : MonoBehaviour {
             skinRender.material.SetFloat("_RimPower", 1.0f);
         }
     }
+
+    void OnDestroy()
+    {
+        // The three materials made in Awake belong to this character alone.
+        Destroy(normalMaterial);
+        Destroy(choosedMaterial);
+        Destroy(deathMaterial);
+    }
 }

@@ -110,7 +110,10 @@ public class PlatformJapan : BasePlatform
         if (invalid)
         {
             Debug.Log("share load error:" + p_image_url);
-            XLuaManager.Instance.SafeDoString("Platform:GetInstance():OnShareComplete(false, error)");
+            // Lua gets the reason as a quoted string: the caught message, else the download's error.
+            string reason = (string.IsNullOrEmpty(error) ? www.error : error) ?? string.Empty;
+            www.Dispose();
+            XLuaManager.Instance.SafeDoString("Platform:GetInstance():OnShareComplete(false, '" + reason.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\n", "\\n").Replace("\r", "\\r") + "')");
             yield break;
         }
 
@@ -120,6 +123,7 @@ public class PlatformJapan : BasePlatform
         string path = AssetBundleUtility.GetPersistentDataPath("share/" + filename);
 
         GameUtility.SafeWriteAllBytes(path, www.bytes);
+        www.Dispose();
         Debug.Log ("share:" + path);
         // Android-only call; the saved file path, not the URL, is handed over.
         AndroidJavaClass share = new AndroidJavaClass ("com.unitylib.ShareUtil");

@@ -106,7 +106,7 @@ public class TouchManager : MonoBehaviour
                 Camera cam = Camera.main;
                 if (cam != null)
                 {
-                    bool isUI = EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId);
+                    bool isUI = EventSystem.current != null && EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId);
                     // isMoved suppresses the pick, so a drag never also reports a tapped object.
                     if (!isUI && !isMoved)
                     {
@@ -197,7 +197,7 @@ public class TouchManager : MonoBehaviour
             Camera cam = Camera.main;
             if (cam != null)
             {
-                bool isUI = EventSystem.current.IsPointerOverGameObject();
+                bool isUI = EventSystem.current != null && EventSystem.current.IsPointerOverGameObject();
                 if (!isUI && !isMoved)
                 {
                     Vector2 p = Input.mousePosition;

@@ -122,6 +122,14 @@ public class SceneTests
         Assert.Equal(new Vector3(-1070, -440, 10), touch.WorldToScreenPos(wolf.transform.position));
         Object.Destroy(GameObject.Find("Main Camera"));
         Assert.Equal(Vector3.zero, touch.WorldToScreenPos(wolf.transform.position));
+
+        new GameObject("Main Camera").AddComponent<Camera>();
+        Object.Destroy(GameObject.Find("EventSystem"));
+        touch.StartTouch();
+        Game.Log.Clear();
+        Touch(TouchPhase.Began, 100, 100);
+        Touch(TouchPhase.Ended, 100, 100);
+        Assert.Equal(new[] { "EntityManager:TouchObjCallBack\tWolf" }, Calls());
     }
 
     [Fact]

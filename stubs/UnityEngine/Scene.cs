@@ -148,6 +148,7 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current;
         void Awake() { current = this; }
+        void OnDestroy() { if (current == this) current = null; }
         public bool IsPointerOverGameObject() { return false; }
         public bool IsPointerOverGameObject(int pointerId) { return false; }
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { }
