@@ -70,7 +70,7 @@ public class GameUtil
         }
     }
 
-    private static string EscapeLuaString(string p_value)
+    internal static string EscapeLuaString(string p_value)
     {
         // A null address is broadcast as an empty Lua string.
         if (string.IsNullOrEmpty(p_value))

@@ -111,9 +111,9 @@ public class PlatformJapan : BasePlatform
         {
             Debug.Log("share load error:" + p_image_url);
             // Lua gets the reason as a quoted string: the caught message, else the download's error.
-            string reason = (string.IsNullOrEmpty(error) ? www.error : error) ?? string.Empty;
+            string reason = GameUtil.EscapeLuaString(string.IsNullOrEmpty(error) ? www.error : error);
             www.Dispose();
-            XLuaManager.Instance.SafeDoString("Platform:GetInstance():OnShareComplete(false, '" + reason.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\n", "\\n").Replace("\r", "\\r") + "')");
+            XLuaManager.Instance.SafeDoString("Platform:GetInstance():OnShareComplete(false, \"" + reason + "\")");
             yield break;
         }
 
