@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using AssetBundles;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine;
 using XLua;
 
 /// <summary>
