@@ -17,10 +17,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge _c__Hotfix0_ctor;
 	public GameLaunch()
 	{
-		DelegateBridge ctorBridge = _c__Hotfix0_ctor;
-		if (null != ctorBridge)
+		DelegateBridge bridge = _c__Hotfix0_ctor;
+		if (null != bridge)
 		{
-			ctorBridge.__Gen_Delegate_Imp18(this);
+			bridge.__Gen_Delegate_Imp18(this);
 		}
 	}
 
@@ -42,10 +42,10 @@ public class GameLaunch : MonoBehaviour
 	private IEnumerator Start()
 	{
 		// Read once into a local so the patch check and the call use the same bridge.
-		DelegateBridge _c__Hotfix0_Start = __Hotfix0_Start;
-		if (_c__Hotfix0_Start != null)
+		DelegateBridge bridge = __Hotfix0_Start;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_Start.__Gen_Delegate_Imp39(this);
+			return bridge.__Gen_Delegate_Imp39(this);
 		}
 
 		// The body lives in a separate iterator so a Lua patch can return its own IEnumerator in
@@ -114,10 +114,10 @@ public class GameLaunch : MonoBehaviour
 	[System.Diagnostics.DebuggerHidden]
 	private IEnumerator InitAppVersion()
 	{
-		DelegateBridge _c__Hotfix0_InitAppVersion = __Hotfix0_InitAppVersion;
-		if (_c__Hotfix0_InitAppVersion != null)
+		DelegateBridge bridge = __Hotfix0_InitAppVersion;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_InitAppVersion.__Gen_Delegate_Imp39(this);
+			return bridge.__Gen_Delegate_Imp39(this);
 		}
 
 		return H_InitAppVersion_hotfix();
@@ -152,10 +152,10 @@ public class GameLaunch : MonoBehaviour
 	[System.Diagnostics.DebuggerHidden]
 	private IEnumerator InitPackageName()
 	{
-		DelegateBridge _c__Hotfix0_InitPackageName = __Hotfix0_InitPackageName;
-		if (_c__Hotfix0_InitPackageName != null)
+		DelegateBridge bridge = __Hotfix0_InitPackageName;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_InitPackageName.__Gen_Delegate_Imp39(this);
+			return bridge.__Gen_Delegate_Imp39(this);
 		}
 
 		return H_InitPackageName_hotfix();
@@ -176,10 +176,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_InitCameraSize;
 	private void InitCameraSize()
 	{
-		DelegateBridge _c__Hotfix0_InitCameraSize = __Hotfix0_InitCameraSize;
-		if (_c__Hotfix0_InitCameraSize != null)
+		DelegateBridge bridge = __Hotfix0_InitCameraSize;
+		if (bridge != null)
 		{
-			_c__Hotfix0_InitCameraSize.__Gen_Delegate_Imp18(this);
+			bridge.__Gen_Delegate_Imp18(this);
 			return;
 		}
 		GameObject parent = GameObject.Find("UIRoot/LaunchLayer");
@@ -203,10 +203,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_InstantiateGameObject;
 	private GameObject InstantiateGameObject(GameObject prefab)
 	{
-		DelegateBridge _c__Hotfix0_InstantiateGameObject = __Hotfix0_InstantiateGameObject;
-		if (_c__Hotfix0_InstantiateGameObject != null)
+		DelegateBridge bridge = __Hotfix0_InstantiateGameObject;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_InstantiateGameObject.__Gen_Delegate_Imp82(this, prefab);
+			return bridge.__Gen_Delegate_Imp82(this, prefab);
 		}
 
 		GameObject go = Instantiate<GameObject>(prefab);
@@ -226,10 +226,10 @@ public class GameLaunch : MonoBehaviour
 	[System.Diagnostics.DebuggerHidden]
 	private IEnumerator InitNoticeTipPrefab()
 	{
-		DelegateBridge _c__Hotfix0_InitNoticeTipPrefab = __Hotfix0_InitNoticeTipPrefab;
-		if (_c__Hotfix0_InitNoticeTipPrefab != null)
+		DelegateBridge bridge = __Hotfix0_InitNoticeTipPrefab;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_InitNoticeTipPrefab.__Gen_Delegate_Imp39(this);
+			return bridge.__Gen_Delegate_Imp39(this);
 		}
 
 		return H_InitNoticeTipPrefab_hotfix();
@@ -263,10 +263,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_InitLaunchPrefab;
 	private void InitLaunchPrefab()
 	{
-		DelegateBridge _c__Hotfix0_InitLaunchPrefab = __Hotfix0_InitLaunchPrefab;
-		if (_c__Hotfix0_InitLaunchPrefab != null)
+		DelegateBridge bridge = __Hotfix0_InitLaunchPrefab;
+		if (bridge != null)
 		{
-			_c__Hotfix0_InitLaunchPrefab.__Gen_Delegate_Imp18(this);
+			bridge.__Gen_Delegate_Imp18(this);
 			return;
 		}
         GameObject parent = GameObject.Find("UIRoot/LaunchLayer/UILaunch");
@@ -280,10 +280,10 @@ public class GameLaunch : MonoBehaviour
 	[System.Diagnostics.DebuggerHidden]
 	private IEnumerator InitAudioPrefab()
 	{
-		DelegateBridge _c__Hotfix0_InitAudioPrefab = __Hotfix0_InitAudioPrefab;
-		if (_c__Hotfix0_InitAudioPrefab != null)
+		DelegateBridge bridge = __Hotfix0_InitAudioPrefab;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_InitAudioPrefab.__Gen_Delegate_Imp39(this);
+			return bridge.__Gen_Delegate_Imp39(this);
 		}
 
 		return H_InitAudioPrefab_hotfix();
@@ -320,10 +320,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_InitialCameraFit;
 	private void InitialCameraFit()
 	{
-		DelegateBridge _c__Hotfix0_InitialCameraFit = __Hotfix0_InitialCameraFit;
-		if (_c__Hotfix0_InitialCameraFit != null)
+		DelegateBridge bridge = __Hotfix0_InitialCameraFit;
+		if (bridge != null)
 		{
-			_c__Hotfix0_InitialCameraFit.__Gen_Delegate_Imp18(this);
+			bridge.__Gen_Delegate_Imp18(this);
 			return;
 		}
 		GameObject boot = GameObject.Find("Boot");
@@ -335,10 +335,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_InitialResolutionAdapter;
 	private void InitialResolutionAdapter()
 	{
-		DelegateBridge _c__Hotfix0_InitialResolutionAdapter = __Hotfix0_InitialResolutionAdapter;
-		if (_c__Hotfix0_InitialResolutionAdapter != null)
+		DelegateBridge bridge = __Hotfix0_InitialResolutionAdapter;
+		if (bridge != null)
 		{
-			_c__Hotfix0_InitialResolutionAdapter.__Gen_Delegate_Imp18(this);
+			bridge.__Gen_Delegate_Imp18(this);
 			return;
 		}
         GameObject boot = GameObject.Find("Boot");
@@ -350,10 +350,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_InitialSDKCarrier;
 	private void InitialSDKCarrier()
 	{
-		DelegateBridge _c__Hotfix0_InitialSDKCarrier = __Hotfix0_InitialSDKCarrier;
-		if (_c__Hotfix0_InitialSDKCarrier != null)
+		DelegateBridge bridge = __Hotfix0_InitialSDKCarrier;
+		if (bridge != null)
 		{
-			_c__Hotfix0_InitialSDKCarrier.__Gen_Delegate_Imp18(this);
+			bridge.__Gen_Delegate_Imp18(this);
 			return;
 		}
 		GameObject boot = GameObject.Find("Boot");
@@ -369,10 +369,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_GetCacheWebVersionValue;
 	public static string GetCacheWebVersionValue()
 	{
-		DelegateBridge _c__Hotfix0_GetCacheWebVersionValue = __Hotfix0_GetCacheWebVersionValue;
-		if (_c__Hotfix0_GetCacheWebVersionValue != null)
+		DelegateBridge bridge = __Hotfix0_GetCacheWebVersionValue;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_GetCacheWebVersionValue.__Gen_Delegate_Imp38();
+			return bridge.__Gen_Delegate_Imp38();
 		}
 
 		return CacheWebValue;
@@ -381,10 +381,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_SetCacheWebVersionValue;
 	public static void SetCacheWebVersionValue(string p_value)
 	{
-		DelegateBridge _c__Hotfix0_SetCacheWebVersionValue = __Hotfix0_SetCacheWebVersionValue;
-		if (_c__Hotfix0_SetCacheWebVersionValue != null)
+		DelegateBridge bridge = __Hotfix0_SetCacheWebVersionValue;
+		if (bridge != null)
 		{
-			_c__Hotfix0_SetCacheWebVersionValue.__Gen_Delegate_Imp18(p_value);
+			bridge.__Gen_Delegate_Imp18(p_value);
 			return;
 		}
 
@@ -398,10 +398,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_GetAppID;
 	public static int GetAppID()
 	{
-		DelegateBridge _c__Hotfix0_GetAppID = __Hotfix0_GetAppID;
-		if (_c__Hotfix0_GetAppID != null)
+		DelegateBridge bridge = __Hotfix0_GetAppID;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_GetAppID.__Gen_Delegate_Imp73();
+			return bridge.__Gen_Delegate_Imp73();
 		}
 
 		return AppID;
@@ -410,10 +410,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_SetAppID;
 	public static void SetAppID(int p_value)
 	{
-		DelegateBridge _c__Hotfix0_SetAppID = __Hotfix0_SetAppID;
-		if (_c__Hotfix0_SetAppID != null)
+		DelegateBridge bridge = __Hotfix0_SetAppID;
+		if (bridge != null)
 		{
-			_c__Hotfix0_SetAppID.__Gen_Delegate_Imp1(p_value);
+			bridge.__Gen_Delegate_Imp1(p_value);
 			return;
 		}
 
@@ -427,10 +427,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_GetBundleID;
 	public static int GetBundleID()
 	{
-		DelegateBridge _c__Hotfix0_GetBundleID = __Hotfix0_GetBundleID;
-		if (_c__Hotfix0_GetBundleID != null)
+		DelegateBridge bridge = __Hotfix0_GetBundleID;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_GetBundleID.__Gen_Delegate_Imp73();
+			return bridge.__Gen_Delegate_Imp73();
 		}
 
 		return BundleID;
@@ -439,10 +439,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_SetBundleID;
 	public static void SetBundleID(int p_value)
 	{
-		DelegateBridge _c__Hotfix0_SetBundleID = __Hotfix0_SetBundleID;
-		if (_c__Hotfix0_SetBundleID != null)
+		DelegateBridge bridge = __Hotfix0_SetBundleID;
+		if (bridge != null)
 		{
-			_c__Hotfix0_SetBundleID.__Gen_Delegate_Imp1(p_value);
+			bridge.__Gen_Delegate_Imp1(p_value);
 			return;
 		}
 
@@ -452,10 +452,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_GetResURL;
 	public static string GetResURL()
 	{
-		DelegateBridge _c__Hotfix0_GetResURL = __Hotfix0_GetResURL;
-		if (_c__Hotfix0_GetResURL != null)
+		DelegateBridge bridge = __Hotfix0_GetResURL;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_GetResURL.__Gen_Delegate_Imp38();
+			return bridge.__Gen_Delegate_Imp38();
 		}
 
 		// Returns the address as assigned in Start, with its {0} placeholder still unformatted.
@@ -465,10 +465,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_GetWebURL;
 	public static string GetWebURL()
 	{
-		DelegateBridge _c__Hotfix0_GetWebURL = __Hotfix0_GetWebURL;
-		if (_c__Hotfix0_GetWebURL != null)
+		DelegateBridge bridge = __Hotfix0_GetWebURL;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_GetWebURL.__Gen_Delegate_Imp38();
+			return bridge.__Gen_Delegate_Imp38();
 		}
 
 		return Setting.WEB_SERVER_URL;
@@ -477,10 +477,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_IsTest;
 	public static bool IsTest()
 	{
-		DelegateBridge _c__Hotfix0_IsTest = __Hotfix0_IsTest;
-		if (_c__Hotfix0_IsTest != null)
+		DelegateBridge bridge = __Hotfix0_IsTest;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_IsTest.__Gen_Delegate_Imp83();
+			return bridge.__Gen_Delegate_Imp83();
 		}
 
 		return Setting.IS_TEST;
@@ -489,10 +489,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_IsExamine;
 	public static bool IsExamine()
 	{
-		DelegateBridge _c__Hotfix0_IsExamine = __Hotfix0_IsExamine;
-		if (_c__Hotfix0_IsExamine != null)
+		DelegateBridge bridge = __Hotfix0_IsExamine;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_IsExamine.__Gen_Delegate_Imp83();
+			return bridge.__Gen_Delegate_Imp83();
 		}
 
 		return Setting.IS_EXAMINE;
@@ -501,10 +501,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_IsDebugMode;
 	public static bool IsDebugMode()
 	{
-		DelegateBridge _c__Hotfix0_IsDebugMode = __Hotfix0_IsDebugMode;
-		if (_c__Hotfix0_IsDebugMode != null)
+		DelegateBridge bridge = __Hotfix0_IsDebugMode;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_IsDebugMode.__Gen_Delegate_Imp83();
+			return bridge.__Gen_Delegate_Imp83();
 		}
 
 		return DEBUG_MODE;
@@ -517,10 +517,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_GetCameraSize;
 	public static Vector2 GetCameraSize()
 	{
-		DelegateBridge _c__Hotfix0_GetCameraSize = __Hotfix0_GetCameraSize;
-		if (_c__Hotfix0_GetCameraSize != null)
+		DelegateBridge bridge = __Hotfix0_GetCameraSize;
+		if (bridge != null)
 		{
-			return _c__Hotfix0_GetCameraSize.__Gen_Delegate_Imp84();
+			return bridge.__Gen_Delegate_Imp84();
 		}
 
 		return CameraSize;
@@ -529,10 +529,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_ShowReporter;
 	public static void ShowReporter()
 	{
-		DelegateBridge _c__Hotfix0_ShowReporter = __Hotfix0_ShowReporter;
-		if (_c__Hotfix0_ShowReporter != null)
+		DelegateBridge bridge = __Hotfix0_ShowReporter;
+		if (bridge != null)
 		{
-			_c__Hotfix0_ShowReporter.__Gen_Delegate_Imp0();
+			bridge.__Gen_Delegate_Imp0();
 			return;
 		}
 		// GameObject.Find returns only active objects, so with no active Reporter these reporter
@@ -548,10 +548,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_SetFpsShow;
 	public static void SetFpsShow(bool p_bool)
 	{
-		DelegateBridge _c__Hotfix0_SetFpsShow = __Hotfix0_SetFpsShow;
-		if (_c__Hotfix0_SetFpsShow != null)
+		DelegateBridge bridge = __Hotfix0_SetFpsShow;
+		if (bridge != null)
 		{
-			_c__Hotfix0_SetFpsShow.__Gen_Delegate_Imp4(p_bool);
+			bridge.__Gen_Delegate_Imp4(p_bool);
 			return;
 		}
         var reporterObj = GameObject.Find("Reporter");
@@ -565,10 +565,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_EnableReporter;
 	public static void EnableReporter(bool _isEnable)
 	{
-		DelegateBridge _c__Hotfix0_EnableReporter = __Hotfix0_EnableReporter;
-		if (_c__Hotfix0_EnableReporter != null)
+		DelegateBridge bridge = __Hotfix0_EnableReporter;
+		if (bridge != null)
 		{
-			_c__Hotfix0_EnableReporter.__Gen_Delegate_Imp4(_isEnable);
+			bridge.__Gen_Delegate_Imp4(_isEnable);
 			return;
 		}
         var reporterObj = GameObject.Find("Reporter");
@@ -582,10 +582,10 @@ public class GameLaunch : MonoBehaviour
 	private static DelegateBridge __Hotfix0_OnDestroy;
 	private void OnDestroy()
 	{
-		DelegateBridge _c__Hotfix0_OnDestroy = __Hotfix0_OnDestroy;
-		if (_c__Hotfix0_OnDestroy != null)
+		DelegateBridge bridge = __Hotfix0_OnDestroy;
+		if (bridge != null)
 		{
-			_c__Hotfix0_OnDestroy.__Gen_Delegate_Imp18(this);
+			bridge.__Gen_Delegate_Imp18(this);
 			return;
 		}
         // Releases the splash texture and background object along with the launcher, and clears
