@@ -50,10 +50,10 @@ public class GameLaunch : MonoBehaviour
 
 		// The body lives in a separate iterator so a Lua patch can return its own IEnumerator in
 		// place of the whole coroutine.
-		return H_Start_hotfix();
+		return StartRoutine();
 	}
 
-	private IEnumerator H_Start_hotfix()
+	private IEnumerator StartRoutine()
 	{
 		Debug.Log(gameObject.name + " | " + gameObject.GetInstanceID());
 		// Caps rendering at 30 frames per second for the whole session.
@@ -120,10 +120,10 @@ public class GameLaunch : MonoBehaviour
 			return bridge.__Gen_Delegate_Imp39(this);
 		}
 
-		return H_InitAppVersion_hotfix();
+		return InitAppVersionRoutine();
 	}
 
-	private IEnumerator H_InitAppVersion_hotfix()
+	private IEnumerator InitAppVersionRoutine()
 	{
 		ResourceWebRequester request = MonoSingleton<AssetBundleManager>.Instance.RequestAssetFileAsync("app_version.bytes", true);
 		yield return request;
@@ -158,10 +158,10 @@ public class GameLaunch : MonoBehaviour
 			return bridge.__Gen_Delegate_Imp39(this);
 		}
 
-		return H_InitPackageName_hotfix();
+		return InitPackageNameRoutine();
 	}
 
-	private IEnumerator H_InitPackageName_hotfix()
+	private IEnumerator InitPackageNameRoutine()
 	{
 		ResourceWebRequester request = MonoSingleton<AssetBundleManager>.Instance.RequestAssetFileAsync("package_name.bytes", true);
 		yield return request;
@@ -232,10 +232,10 @@ public class GameLaunch : MonoBehaviour
 			return bridge.__Gen_Delegate_Imp39(this);
 		}
 
-		return H_InitNoticeTipPrefab_hotfix();
+		return InitNoticeTipPrefabRoutine();
 	}
 
-	private IEnumerator H_InitNoticeTipPrefab_hotfix()
+	private IEnumerator InitNoticeTipPrefabRoutine()
 	{
 		BaseAssetAsyncLoader loader = MonoSingleton<AssetBundleManager>.Instance.LoadAssetAsync(NOTICE_TIP_PREFAB_PATH, typeof(GameObject));
 		yield return loader;
@@ -286,10 +286,10 @@ public class GameLaunch : MonoBehaviour
 			return bridge.__Gen_Delegate_Imp39(this);
 		}
 
-		return H_InitAudioPrefab_hotfix();
+		return InitAudioPrefabRoutine();
 	}
 
-	private IEnumerator H_InitAudioPrefab_hotfix()
+	private IEnumerator InitAudioPrefabRoutine()
 	{
 		BaseAssetAsyncLoader loader = MonoSingleton<AssetBundleManager>.Instance.LoadAssetAsync(AUDIO_MANAGER_PREFAB_PATH, typeof(GameObject));
 		yield return loader;
