@@ -17,7 +17,7 @@ public class GameUtil
             Debug.Log("invalid args when SetTextureForGameObject.");
             return;
         }
-        var t_renderer = (Renderer)null;
+        Renderer t_renderer = null;
         // Only direct children are searched, in order, and the first one with a Renderer wins; the
         // object itself and deeper descendants are never checked.
         for (int i = 0; i < p_go.transform.childCount; i++)
