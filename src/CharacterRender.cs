@@ -10,7 +10,7 @@ public class CharacterRender : MonoBehaviour {
     private Material deathMaterial;
 
     private Color normalColor;
-    private Texture mainText;
+    private Texture mainTexture;
 
 	void Awake ()
     {
@@ -32,10 +32,10 @@ public class CharacterRender : MonoBehaviour {
         {
             // Kept so every later skin switch can reapply it, because the highlight and dead
             // materials are created without this texture.
-            mainText = _texture;
-            skinRender.material.mainTexture = mainText;
+            mainTexture = _texture;
+            skinRender.material.mainTexture = mainTexture;
 
-            Debug.Log("Character reset texture name: " + mainText.name);
+            Debug.Log("Character reset texture name: " + mainTexture.name);
         }
     }
 
@@ -44,9 +44,9 @@ public class CharacterRender : MonoBehaviour {
 		if (skinRender!=null)
         {
 			skinRender.material = normalMaterial;
-            if (mainText != null)
+            if (mainTexture != null)
             {
-                skinRender.material.mainTexture = mainText;
+                skinRender.material.mainTexture = mainTexture;
             }
             // Restores the colour captured in Awake.
             skinRender.material.color = normalColor;
@@ -60,9 +60,9 @@ public class CharacterRender : MonoBehaviour {
         {
 			skinRender.material = choosedMaterial;
 
-            if (mainText != null)
+            if (mainTexture != null)
             {
-                skinRender.material.mainTexture = mainText;
+                skinRender.material.mainTexture = mainTexture;
             }
             skinRender.material.SetColor("_RimColor", _color);
 			skinRender.material.SetFloat("_RimPower", 1.0f);
@@ -75,9 +75,9 @@ public class CharacterRender : MonoBehaviour {
         {
 			skinRender.material = deathMaterial;
 
-            if (mainText != null)
+            if (mainTexture != null)
             {
-                skinRender.material.mainTexture = mainText;
+                skinRender.material.mainTexture = mainTexture;
             }
             skinRender.material.SetColor("_RimColor", Color.white);
             skinRender.material.SetFloat("_RimPower", 1.0f);
